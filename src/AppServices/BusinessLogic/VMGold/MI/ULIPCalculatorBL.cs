@@ -4,7 +4,6 @@ using System.Data;
 using Bralerio.Shared.DataAccess;
 using Bralerio.AppServices.DataAccess.IDAL.VMGold.MI;
 using Bralerio.AppServices.DataAccess.DALFactory.VMGold.MI;
-using Bralerio.Shared.BusinnesObjects;
 using Bralerio.Shared;
 #endregion
 namespace Bralerio.AppServices.BusinessLogic.VMGold.MI

@@ -1,0 +1,19 @@
+using System;
+using System.Data;
+
+namespace Bralerio.AppServices.DataAccess.IDAL.VMGold.MI
+{
+    public interface IULIPCalculatorDAL
+    {
+        DataTable GetPolicyAdminCharges(int prodID, DateTime calcDate, string mode, string payMode, double premium, double sumAssu);
+        DataTable GetPremAllocCharges(int prodID);
+        DataTable GetMortalityCharges(int prodID, string payMode, int term, int ppt);
+        string GetMortalityChargePara(int prodID);
+        DataTable GetMesceCharges(int prodID, DateTime calcDate);
+        double GetFundManageCharges(int prodID, DataView dvFunds, double premium, DateTime calcDate);
+        DataTable GetFundManageCharges(int prodID, int fundID, DateTime calcDate);
+        DataTable GetUlipCalcRule(int prodID);
+        object GetFundPerformance(int fundID, int month);
+        int GetProdCashFlowID(int prodID);
+    }
+}
