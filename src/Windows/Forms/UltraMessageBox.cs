@@ -3,7 +3,8 @@ using System.Windows.Forms;
 namespace Bralerio.Windows.Forms.InfragisticsExtended
 {
     /// <summary>
-    /// Asks the user through a Windows Forms message box.
+    /// Stand-in for the extended message box of the UI control suite, which is not part of this
+    /// library: it asks the user through a plain Windows Forms message box.
     /// </summary>
     public static class UltraMessageBox
     {
