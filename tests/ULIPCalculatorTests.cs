@@ -242,6 +242,20 @@ namespace Bralerio.Tests
         }
 
         [Fact]
+        public void MiscellaneousChargeOnTheBalance()
+        {
+            IllustrationProduct("ADRFMG", "");
+            Assert.Equal(DBNull.Value, Illustration(1, 100000, 0, null).Rows[0]["MescDeduction"]);
+            Sql("insert into UlipMescCharge (ProdID, CharStarDate, CharEndDate, Charge) values (500, '2000-01-01', '2099-12-31', 1.2)");
+
+            DataRow first = Illustration(1, 100000, 0, null).Rows[0];
+
+            Assert.Equal(1.2, first["MescChar"]);
+            Assert.Equal(0.87912, (double)first["MescDeduction"], 9);
+            Assert.Equal(879.12 - 0.87912, (double)first["FundAvaiOnInve"], 6);
+        }
+
+        [Fact]
         public void FundPerformance()
         {
             Sql("insert into NAV (FundID, NAVDate, NAV) values (1, '2020-01-15', 10), (1, '2020-06-15', 11), (1, '2021-01-15', 12.5), (2, '2021-01-15', 30)");
