@@ -42,6 +42,15 @@ namespace Bralerio.Shared.DataAccess
             return GetDataTable(CreateCommand(transaction.Connection, transaction, sql, values));
         }
 
+        /// <summary>
+        /// The first row of the result; null where there is none.
+        /// </summary>
+        public DataRow GetDataRow(string sql, params object[] values)
+        {
+            DataTable table = GetDataTable(sql, values);
+            return table.Rows.Count > 0 ? table.Rows[0] : null;
+        }
+
         public object ExecuteScalar(string sql, params object[] values)
         {
             using (NpgsqlConnection connection = OpenConnection())

@@ -18,8 +18,7 @@ namespace Bralerio.AppServices.DataAccess.DAL.VMGold.MI
         /// </summary>
         public DataRow GetAddonLicenseInfo(string encLicInfo)
         {
-            DataTable table = dataLibrary.GetDataTable("select * from AddonLicense where ScheDeta = @p0", encLicInfo);
-            return table.Rows.Count > 0 ? table.Rows[0] : null;
+            return dataLibrary.GetDataRow("select * from AddonLicense where ScheDeta = @p0", encLicInfo);
         }
 
         public bool SaveAddonLicenseInfo(string scheType, string scheDeta, string nAVUpto)

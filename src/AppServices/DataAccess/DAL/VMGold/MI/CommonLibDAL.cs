@@ -190,7 +190,7 @@ namespace Bralerio.AppServices.DataAccess.DAL.VMGold.MI
 
         public DataRow GetCustomerAddressing(int membID)
         {
-            return FirstRow(dataLibrary.GetDataTable("select MembID, Addressing from Member where MembID = @p0", membID));
+            return dataLibrary.GetDataRow("select MembID, Addressing from Member where MembID = @p0", membID);
         }
 
         public int GetCommBillId(string billCode, int agenID)
@@ -452,12 +452,12 @@ namespace Bralerio.AppServices.DataAccess.DAL.VMGold.MI
 
         public DataRow GetSchemeData(int schemeId)
         {
-            return FirstRow(dataLibrary.GetDataTable("select * from SchemeData where ScheID = @p0", schemeId));
+            return dataLibrary.GetDataRow("select * from SchemeData where ScheID = @p0", schemeId);
         }
 
         public DataRow GetSchemeData(string scheInfo)
         {
-            return FirstRow(dataLibrary.GetDataTable("select * from SchemeData where ScheInfo = @p0", scheInfo));
+            return dataLibrary.GetDataRow("select * from SchemeData where ScheInfo = @p0", scheInfo);
         }
 
         public bool IsVmproInstalled()
@@ -486,11 +486,6 @@ namespace Bralerio.AppServices.DataAccess.DAL.VMGold.MI
         {
             return dataLibrary.ExecuteNonQuery("insert into MenuSetting (MenuName, IsVisible) values (@p0, @p1) on conflict (MenuName) do update set IsVisible = excluded.IsVisible",
                 menu.ToString(), visible) == 1;
-        }
-
-        private static DataRow FirstRow(DataTable table)
-        {
-            return table.Rows.Count > 0 ? table.Rows[0] : null;
         }
 
         private static int[] GetIDs(DataView view, string columnName)

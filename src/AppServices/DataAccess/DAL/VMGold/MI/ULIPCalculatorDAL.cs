@@ -82,7 +82,7 @@ namespace Bralerio.AppServices.DataAccess.DAL.VMGold.MI
 
         public int GetProdCashFlowID(int prodID)
         {
-            return Convert.ToInt32(dataLibrary.ExecuteScalar("select coalesce(CashFlowRuleID, 0) from Product where ProdID = @p0", prodID));
+            return new CalculatorDAL(dataLibrary).GetProductCashFlowRuleID(prodID);
         }
     }
 }
