@@ -88,6 +88,7 @@ namespace Bralerio.Tests
             Assert.Equal(D("15/01/2020"), schedule.Rows[0]["DueDate"]);
             Assert.Equal(0.0, schedule.Rows[0]["Annual Premium"]);
             Assert.Equal(0, calculator.GeneratePolicyPremiumSchedule(Policy("15/01/2020", 0, "Y", 50000)).Rows.Count);
+            Assert.Equal(1, calculator.GeneratePolicyPremiumSchedule(Policy("15/01/2020", 10, "m", 1000)).Rows.Count);
         }
 
         [Fact]

@@ -70,6 +70,8 @@ namespace Bralerio.Tests
             Assert.Equal(66.15, Deduction(606, 3, 25), 6);
             Assert.Equal(63, Deduction(607, 3, 27), 6);
             Assert.Equal(66.15, Deduction(607, 3, 28), 6);
+            Assert.Equal(69.4575, Deduction(606, 4, 37), 6);
+            Assert.Equal(69.4575, Deduction(607, 4, 40), 6);
         }
 
         private void AllocCharge(int prodID, int yearFrom, int yearTo, double premFrom, double charge, string unit)
@@ -119,6 +121,8 @@ namespace Bralerio.Tests
             Assert.Equal(1.4, (double)male.Rows[2]["Charge"], 6);
             Assert.Equal((short)32, entryAge.Rows[2]["Age"]);
             Assert.Equal(1.0, (double)entryAge.Rows[2]["Charge"], 6);
+            Sql("delete from UlipMortCharge where Age = 31");
+            Assert.Equal((short)32, ulip.GetMortalityCharges(500, D("15/01/2020"), "F", D("15/01/1990"), "M", 100000, 3, 3).Rows[1]["Age"]);
         }
 
         [Fact]
@@ -179,6 +183,8 @@ namespace Bralerio.Tests
             Assert.Equal(8.341788, first["TotalGrowth"]);
             Assert.Equal(887.461788, first["FundValue"]);
             Assert.Equal(1782.448634, illustration.Tables[0].Rows[1]["FundValue"]);
+            DataRow noMortalityRow = illustration.Tables[0].Rows[7];
+            Assert.Equal((double)illustration.Tables[0].Rows[6]["FundValue"] + 950 - 60 - (double)noMortalityRow["FMDeduction"], (double)noMortalityRow["FundAvaiOnInve"], 6);
         }
 
         [Fact]
@@ -238,7 +244,7 @@ namespace Bralerio.Tests
             Assert.Equal(DBNull.Value, illustration.Rows[10]["GuarAddition"]);
             Assert.Equal(2000.0, illustration.Rows[11]["GuarAddition"]);
             Assert.Equal(DBNull.Value, illustration.Rows[12]["GuarAddition"]);
-            Assert.Equal(2000.0, (double)illustration.Rows[11]["FundAvaiOnInve"] - ((double)illustration.Rows[10]["FundValue"] + 950 - 60 - 10 - (double)illustration.Rows[11]["FMDeduction"]), 6);
+            Assert.Equal(2000.0, (double)illustration.Rows[11]["FundAvaiOnInve"] - ((double)illustration.Rows[10]["FundValue"] + 950 - 60 - (double)illustration.Rows[11]["FMDeduction"]), 6);
         }
 
         [Fact]

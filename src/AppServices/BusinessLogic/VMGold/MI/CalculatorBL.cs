@@ -809,17 +809,16 @@ namespace Bralerio.AppServices.BusinessLogic.VMGold.MI
                     drNew["Annual Premium"] = (CommissionablePremAmt * GetModeMultFact(drPolicy["PaymMode"].ToString()));
                     drNew["TaxBeneficiary"] = drPolicy["TaxBene"];
                     dtPolicyPremiumSchedule.Rows.Add(drNew);
-                    // A single premium gives exactly one row. Jumping to the end date stops the
-                    // loop.
-                    if (drPolicy["PaymMode"].ToString() == "S")
+                    // A single premium, or a mode code whose period is 0 (S or an unknown code),
+                    // gives exactly one row. Jumping to the end date stops the loop.
+                    if (GetModeDiviFact(drPolicy["PaymMode"].ToString()) == 0)
                     {
                         CommDate = PremEndDate;
                     }
                     else
                     {
                         // Passes SrNo as the period count so that row n+1 falls n periods after
-                        // commencement. If PaymMode is an unknown code, the date never moves and
-                        // the loop does not end.
+                        // commencement.
                         CommDate = FUPDateAdvance(Convert.ToDateTime(drPolicy["CommDate"]),
                                             Convert.ToDateTime(drPolicy["CommDate"]), PremEndDate, drPolicy["PaymMode"].ToString(), SrNo);
                     }

@@ -1152,9 +1152,9 @@ namespace Bralerio.AppServices.BusinessLogic.VMGold.MI
                 dtFiles = iCommonLib.GetFlashFilesTable(miApplTypeID);
                 foreach (DataRow row in dtFiles.Rows)
                 {
-                    // Null or whitespace-only names are skipped, so they never produce empty "~~"
-                    // entries.
-                    if (row["FileName"] == DBNull.Value || row["FileName"].ToString().Trim() == "")
+                    // Null names, and names that are blank once "Flash" is removed, are skipped, so
+                    // they never produce empty "~~" entries.
+                    if (row["FileName"] == DBNull.Value || row["FileName"].ToString().Replace("Flash", "").Trim() == "")
                         continue;
                     sbFiles.Append(row["FileName"].ToString().Replace("Flash", "").Trim());
                     sbFiles.Append("~");

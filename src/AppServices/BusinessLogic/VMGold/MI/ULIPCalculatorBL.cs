@@ -180,8 +180,7 @@ namespace Bralerio.AppServices.BusinessLogic.VMGold.MI
 
                                         // "C" moves the next escalation to 1 January, "F" to 1
                                         // April, and "P" to the next anniversary. For "C" and "F"
-                                        // the year is taken AddYears(i) ahead of the previous
-                                        // escalation date.
+                                        // the year is the one after the month that escalates.
                                         if (IncrMode == "C")
                                         {
                                             chargeStartDate_new = Convert.ToDateTime("01/Jan/" + chargeStartDate_new.AddYears(i).Year);
@@ -200,11 +199,11 @@ namespace Bralerio.AppServices.BusinessLogic.VMGold.MI
                                     {
                                         if (IncrMode == "C")
                                         {
-                                            chargeStartDate_new = Convert.ToDateTime("01/Jan/" + chargeStartDate_new.AddYears(i).Year);
+                                            chargeStartDate_new = Convert.ToDateTime("01/Jan/" + chargeStartDate.AddYears(1).Year);
                                         }
                                         else if (IncrMode == "F")
                                         {
-                                            chargeStartDate_new = Convert.ToDateTime("01/Apr/" + chargeStartDate_new.AddYears(i).Year);
+                                            chargeStartDate_new = Convert.ToDateTime("01/Apr/" + chargeStartDate.AddYears(1).Year);
                                         }
                                         else if (IncrMode == "P")
                                         {
@@ -333,7 +332,7 @@ namespace Bralerio.AppServices.BusinessLogic.VMGold.MI
                                     // The rupee additional charge is added before the cap, so the
                                     // cap also limits it.
                                     if (Convert.ToString(drs[0]["AddiCharUnit"]) == "R")
-                                        DedAmount = DedAmount + Convert.ToUInt16(drs[0]["AddiChar"]);
+                                        DedAmount = DedAmount + Convert.ToDouble(drs[0]["AddiChar"]);
                             }
                               
 
@@ -486,15 +485,15 @@ namespace Bralerio.AppServices.BusinessLogic.VMGold.MI
                                 {
                                     if (IncrMode == "C")
                                     {
-                                        IncrStartDate = Convert.ToDateTime("01/Jan/" + IncrStartDate.AddYears(i).Year);
+                                        IncrStartDate = Convert.ToDateTime("01/Jan/" + IncrStartDate.AddYears(1).Year);
                                     }
                                     else if (IncrMode == "F")
                                     {
-                                        IncrStartDate = Convert.ToDateTime("01/Apr/" + IncrStartDate.AddYears(i).Year);
+                                        IncrStartDate = Convert.ToDateTime("01/Apr/" + IncrStartDate.AddYears(1).Year);
                                     }
                                     else
                                     {
-                                        IncrStartDate = IncrStartDate.AddYears(i);
+                                        IncrStartDate = IncrStartDate.AddYears(1);
                                     }
 
                                     if (IncrUnit == "P")
@@ -860,10 +859,10 @@ namespace Bralerio.AppServices.BusinessLogic.VMGold.MI
                         }
 
                         mortChargeDS.Rows.Add(dr);
-                        // The anniversary advances only when a row was found. A missing age leaves
-                        // later years at the same date.
-                        dt = dt.AddYears(1);
                     }
+                    // The anniversary advances every year, so a missing age gives no row for that
+                    // year alone.
+                    dt = dt.AddYears(1);
                 }
             }
             return mortChargeDS;
@@ -1305,6 +1304,7 @@ namespace Bralerio.AppServices.BusinessLogic.VMGold.MI
                                     else
                                     {
                                         mortChar = 0;
+                                        mortDeduc = 0;
                                         dr["Mortdeduction"] = 0;
                                         sumAtRisk = sumAssu;
                                     }
